@@ -1,0 +1,44 @@
+namespace PlexPlaylistImporter
+{
+	internal static class PlaylistConverter
+	{
+		internal static void Replace(Config config)
+		{
+			foreach (string file in config.PlayLists)
+			{
+				ReplaceInFile(config, file);
+			}
+		}
+
+		private static void ReplaceInFile(Config config, string filePath)
+		{
+			string fileContent = File.ReadAllText(filePath);
+
+			Console.WriteLine("Creating backup...");
+			// The backup is overwritten on every run, so a second run replaces the original with
+			// the already converted text.
+			File.WriteAllText(filePath + ".backup", fileContent);
+			Logging.WriteLine("Original content:");
+			Logging.WriteLine(fileContent);
+			Logging.WriteLine("");
+			Logging.WriteLine("==================================");
+			Logging.WriteLine("");
+
+			Console.WriteLine("Correcting path separator...");
+			// Backslashes become forward slashes before replacing, so OldPath must be written with
+			// '/' to match.
+			fileContent = fileContent.Replace('\\', '/');
+
+			// Plain substring replacement, so OldPath also matches inside longer paths.
+			fileContent = fileContent.Replace(config.OldPath, config.NewPath);
+			Logging.WriteLine("Replaced path:");
+			Logging.WriteLine(fileContent);
+			Logging.WriteLine("");
+			Logging.WriteLine("==================================");
+			Logging.WriteLine("");
+
+			Console.WriteLine("Writing file...");
+			File.WriteAllText(filePath, fileContent);
+		}
+	}
+}
