@@ -47,8 +47,9 @@ namespace PlexPlaylistImporter
 			{
 				// The remote path and file name are joined with no separator, so the remote path
 				// needs its trailing slash.
-				Logging.WriteLine("RequestURL: " + _plexUrl + "/playlists/upload?sectionID=" + _sectionId + "&path=" + _playListPath + _playList + "&X-Plex-Token=***");
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_plexUrl + "/playlists/upload?sectionID=" + _sectionId + "&path=" + _playListPath + _playList + "&X-Plex-Token=" + _plexToken);
+				string requestUrl = _plexUrl + "/playlists/upload?sectionID=" + _sectionId + "&path=" + _playListPath + _playList + "&X-Plex-Token=";
+				Logging.WriteLine("RequestURL: " + requestUrl + "***");
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(requestUrl + _plexToken);
 				request.Method = "POST";
 				response = (HttpWebResponse)request.GetResponse();
 			}

@@ -33,7 +33,7 @@ internal class Program
 		}
 
 		string path = request.QueryString["path"];
-		if (request.QueryString["sectionID"] != sectionId || String.IsNullOrEmpty(path) || !File.Exists(path))
+		if (request.QueryString["sectionID"] != sectionId || !File.Exists(path))
 		{
 			return 400;
 		}
