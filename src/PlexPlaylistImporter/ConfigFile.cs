@@ -39,12 +39,13 @@ namespace PlexPlaylistImporter
 				throw new FileLoadException("Config file does not exist!");
 			}
 
-			// Each line splits at every '='; a line without '=' throws on p[1], a repeated key
-			// throws in ToDictionary, and anything after a second '=' is dropped.
+			// Each line splits at its first '='; a line without '=' is skipped, and a repeated key
+			// throws in ToDictionary.
 			Dictionary<string, string> configValues =
 				File
 				.ReadAllLines(_path)
-				.Select(l => l.Split('='))
+				.Where(l => l.Contains('='))
+				.Select(l => l.Split('=', 2))
 				.ToDictionary(p => p[0], p => p[1]);
 
 			if (!configValues.ContainsKey(Config.PLEX_URL))

@@ -15,9 +15,12 @@ namespace PlexPlaylistImporter
 			string fileContent = File.ReadAllText(filePath);
 
 			Console.WriteLine("Creating backup...");
-			// The backup is overwritten on every run, so a second run replaces the original with
-			// the already converted text.
-			File.WriteAllText(filePath + ".backup", fileContent);
+			// An existing backup is kept once the file holds nothing left to convert, so a second
+			// run does not replace the original with the already converted text.
+			if (!File.Exists(filePath + ".backup") || fileContent.Contains('\\') || fileContent.Contains(config.OldPath))
+			{
+				File.WriteAllText(filePath + ".backup", fileContent);
+			}
 			Logging.WriteLine("Original content:");
 			Logging.WriteLine(fileContent);
 			Logging.WriteLine("");

@@ -164,8 +164,11 @@ namespace PlexPlaylistImporter.Tests
 		public void Conversion_KeepsBackupAndRewritesTrackPaths()
 		{
 			string playlist = WritePlaylist();
+			string[] convert = { "-u", "http://plex", "-t", "secret", "-s", "1", "-r", "/srv/", "-f", playlist, "-o", "C:/Music", "-n", "/srv/music" };
 
-			Run("-u", "http://plex", "-t", "secret", "-s", "1", "-r", "/srv/", "-f", playlist, "-o", "C:/Music", "-n", "/srv/music");
+			Run(convert);
+			// A second run, as after a refused import, keeps the original in the backup.
+			Run(convert);
 
 			Assert.Equal("#EXTM3U\r\nC:\\Music\\Artist\\a.mp3\r\n", File.ReadAllText(playlist + ".backup"));
 			Assert.Equal("#EXTM3U\r\n/srv/music/Artist/a.mp3\r\n", File.ReadAllText(playlist));
