@@ -73,7 +73,7 @@ namespace PlexPlaylistImporter
 			}
 		}
 
-		internal string ToString()
+		public override string ToString()
 		{
 			StringBuilder stringRepresentation = new StringBuilder();
 
