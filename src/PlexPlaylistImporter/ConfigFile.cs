@@ -87,8 +87,8 @@ namespace PlexPlaylistImporter
 			// its own value.
 			IEnumerable<string> emptyOptions = this._loadedOptions.Keys.Where(key => this._loadedOptions[key].StartsWith('<'));
 
-			// Keys are removed while the lazy query over Keys is enumerated, which makes the loop
-			// throw after the first removal.
+			// Keys are removed while the lazy query over Keys is enumerated, which Dictionary
+			// allows for Remove.
 			foreach (string key in emptyOptions)
 			{
 				this._loadedOptions.Remove(key);
